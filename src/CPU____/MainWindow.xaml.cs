@@ -1,0 +1,296 @@
+using System;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Shapes;
+using System.Diagnostics;
+using System.Management;
+using System.Windows.Input;
+using System.Runtime.InteropServices;
+using CpuMeter.Properties;
+using System.IO;
+
+
+
+namespace CPUメーター
+{
+    /// <summary>
+    /// MainWindow.xaml の相互作用ロジック
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        private static MainWindow _form1Instance;
+        public static MainWindow Form1Instance
+        {
+            get { return _form1Instance; }
+            set { _form1Instance = value; }
+        }
+
+        private System.Windows.Threading.DispatcherTimer dispatcherTimer;
+        PerformanceCounter CupP;
+
+
+        [DllImport("kernel32")]
+        private static extern void GetSystemInfo(
+    ref SYSTEM_INFO ptmpsi);
+       public struct SYSTEM_INFO
+        {
+            public int dwOemId;
+            public int dwPageSize;
+            public IntPtr lpMinimumApplicationAddress;
+            public IntPtr lpMaximumApplicationAddress;
+            public IntPtr dwActiveProcessorMask;
+            public int dwNumberOfProcessors;
+            public int dwProcessorType;
+            public int dwAllocationGranularity;
+            public Int16 dwProcessorLevel;
+            public Int16 dwProcessorRevision;
+        }
+
+
+        public class IniFile
+        {            
+            string filePath;
+
+            [DllImport("kernel32.dll")]
+            private static extern int GetPrivateProfileString(
+                string lpApplicationName,
+                string lpKeyName,
+                string lpDefault,
+                StringBuilder lpReturnedstring,
+                int nSize,
+                string lpFileName);
+
+            [DllImport("kernel32.dll")]
+            private static extern int WritePrivateProfileString(
+                string lpApplicationName,
+                string lpKeyName,
+                string lpstring,
+                string lpFileName);
+
+            public IniFile(string filePath)
+            {
+                this.filePath = filePath;
+            }
+
+            public string this[string section, string key]
+            {
+                get
+                {
+                    StringBuilder sb = new StringBuilder(256);
+                    GetPrivateProfileString(section, key, string.Empty, sb, sb.Capacity, filePath);
+                    return sb.ToString();
+                }
+                set
+                {
+                    WritePrivateProfileString(section, key, value, filePath);
+                }
+            }
+            public string GetValue(string section, string key, string defaultvalue)
+            {
+                StringBuilder sb = new StringBuilder(256);
+                GetPrivateProfileString(section, key, defaultvalue, sb, sb.Capacity, filePath);
+                return sb.ToString();
+            }
+        }
+
+
+
+
+        public MainWindow()
+        {
+            InitializeComponent();
+
+            //ウィンドウを更新する間隔を指定(今回は３秒)
+            dispatcherTimer = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Normal);
+            dispatcherTimer.Interval = new TimeSpan(0, 0, 3);
+            dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
+            dispatcherTimer.Start();
+        }
+
+        void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            //INIファイル読み込み処理
+
+            CPUメーター.MainWindow.IniFile iniFile = new CPUメーター.MainWindow.IniFile(System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\CpuMeter.ini");
+
+            // An empty or missing key converts to 0, so a first run with no settings file gives a
+            // zero-sized window at 0,0. Any text that is not a number throws here.
+            this.Height = Convert.ToDouble(iniFile["Environment", "vHeight"]);
+            this.Width = Convert.ToDouble(iniFile["Environment", "vWidth"]);
+            this.Top = Convert.ToDouble(iniFile["Environment", "vTop"]);
+            this.Left = Convert.ToDouble(iniFile["Environment", "vLeft"]);
+            
+            // Each colour part must be 0 to 255. A larger number throws an OverflowException.
+            byte A = Convert.ToByte(iniFile["Environment", "vA"]);
+            byte R = Convert.ToByte(iniFile["Environment", "vR"]);
+            byte G = Convert.ToByte(iniFile["Environment", "vG"]);
+            byte B = Convert.ToByte(iniFile["Environment", "vB"]);
+
+            byte bA = Convert.ToByte(iniFile["Environment", "vbtA"]);
+            byte bR = Convert.ToByte(iniFile["Environment", "vbtR"]);
+            byte bG = Convert.ToByte(iniFile["Environment", "vbtG"]);
+            byte bB = Convert.ToByte(iniFile["Environment", "vbtB"]);
+
+            SolidColorBrush mySolidColorBrush = new SolidColorBrush();
+            mySolidColorBrush.Color = Color.FromArgb(A, R, G, B);
+            this.Background = mySolidColorBrush;
+
+            SolidColorBrush mySolidColorBrush2 = new SolidColorBrush();
+            mySolidColorBrush2.Color = Color.FromArgb(bA, bR, bG, bB);
+            btp.Background = mySolidColorBrush2;
+            btm.Background = mySolidColorBrush2;
+            btc.Background = mySolidColorBrush2;
+            btr.Background = mySolidColorBrush2;
+            bts.Background = mySolidColorBrush2;
+
+            int H;
+            int W;
+
+            // Only the primary screen is checked. A window saved on a second monitor to the right
+            // of it or above it gets moved back to 10,10.
+            System.Drawing.Rectangle bounds = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
+            H = bounds.Height;
+            W= System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
+
+            //INIファイルに保存されてるウィンドウの位置が、実画面の外側ならウィンドウの位置を初期化
+            if(H < this.Top || W < this.Left || 0 > this.Top || 0 > this.Left)
+            {
+                this.Top = 10;
+                this.Left = 10;
+            }
+
+            //ウィンドウ移動
+            this.MouseLeftButtonDown += (i, h) =>
+            {
+                this.DragMove();
+            };
+
+            //CPU使用率取得PerformanceCounterを設定（おまじない)
+            CupP = new PerformanceCounter();
+            CupP.CategoryName = "Process";
+            CupP.CounterName = "% Processor Time";
+            // This reads the Idle process time, which can reach 100 per logical processor. The
+            // tick divides by the processor count and subtracts the result from 100 to get the
+            // busy share.
+            CupP.InstanceName = "idle";
+            CupP.NextValue();
+        }
+
+        void image1_ImageFailed(object sender, ExceptionRoutedEventArgs e)
+        {
+
+        }
+
+        void image1_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                SolidColorBrush mySolidColorBrush = new SolidColorBrush();
+                mySolidColorBrush.Color = Colors.Red;
+                this.Background = mySolidColorBrush;
+            }
+        }
+
+        void btp_Click(object sender, RoutedEventArgs e)
+        {
+            // Each click adds 13 by 9, roughly keeping the 130 by 90 shape that R restores.
+            this.Width = Width + 13;//横幅を13増やす
+            this.Height = Height + 9;//立幅を9増やす
+            btp.Focusable = false;
+        }
+
+        void btm_Click(object sender, RoutedEventArgs e)
+        {
+            // Nothing stops the size going below zero. WPF throws if Width or Height is set to a
+            // negative value.
+            this.Width = Width - 13;//横幅を13減らす
+            this.Height = Height - 9;//立幅を9減らす
+            btm.Focusable = false;
+        }
+
+        void btr_Click(object sender, RoutedEventArgs e)
+        {
+            this.Width = 130; this.Height = 90;
+            btr.Focusable = false;
+        }
+
+        void btc_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
+        void dispatcherTimer_Tick(object sender, EventArgs e)
+        {
+            // 物理メモリ情報の使用状況を取得する
+            ManagementClass os = new ManagementClass("Win32_OperatingSystem");
+            ManagementObjectCollection instances = os.GetInstances();
+
+            // If WMI returns no instance, both values stay 0. The RAM line then divides 0 by 0,
+            // and formatting that result throws.
+            object totalVisibleMemorySize = 0;
+            object freePhysicalMemory = 0;
+
+            foreach (ManagementObject instance in instances)
+            {
+                // 物理メモリの総容量
+                totalVisibleMemorySize = instance["TotalVisibleMemorySize"];
+
+                // 空き物理メモリ容量
+                freePhysicalMemory = instance["FreePhysicalMemory"];
+
+                //Managementリソース開放
+                instance.Dispose();
+            }
+
+            //Managementリソース開放
+            instances.Dispose();
+            os.Dispose();
+
+
+            //画面にRAMの情報を出力
+            label2.Content = "RAM : " + Math.Ceiling(100 - Convert.ToDouble(freePhysicalMemory.ToString()) / Convert.ToDouble(totalVisibleMemorySize.ToString()) * 100D).ToString("00") + @"％";
+
+
+            //ここまでがWin7で使用中の物理メモリメモリの使用状況を抜き出している所
+
+
+            // CPUの情報を取得する
+            SYSTEM_INFO pSI = new SYSTEM_INFO();
+            GetSystemInfo(ref pSI);
+            int lCPUCount = pSI.dwNumberOfProcessors;
+
+            if (CupP != null)
+            {
+                //画面にCPUの情報を出力
+                label1.Content = "CPU : " + Math.Ceiling(100 - (CupP.NextValue() / lCPUCount)).ToString("00") + @"％";
+            }
+            //ここまでで使用中のCPUの使用状況を抜き出している
+        }
+
+        private void Window_Closing_1(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            //INIファイル書き出し処理
+            CPUメーター.MainWindow.IniFile iniFile = new CPUメーター.MainWindow.IniFile(System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\CpuMeter.ini");
+
+            iniFile["Environment", "vHeight"] = Height.ToString();
+            iniFile["Environment", "vWidth"] = Width.ToString();
+            iniFile["Environment", "vTop"] = Top.ToString();
+            iniFile["Environment", "vLeft"] = Left.ToString();
+        }
+
+
+        private void bts_Click(object sender, RoutedEventArgs e)
+        {
+            // The dialog is modal, and this window closes only after the dialog returns. Window1
+            // then opens a new MainWindow so the new colours are read from the file. The Closing
+            // handler still saves size and position.
+            Window1 wind = new Window1();
+            wind.ShowDialog();
+
+            bts.Focusable = false;
+            this.Close();
+        }
+    }
+}
