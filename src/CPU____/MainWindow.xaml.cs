@@ -115,8 +115,8 @@ namespace CPUメーター
 
             CPUメーター.MainWindow.IniFile iniFile = new CPUメーター.MainWindow.IniFile(System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\CpuMeter.ini");
 
-            // An empty or missing key converts to 0, so a first run with no settings file gives a
-            // zero-sized window at 0,0. Any text that is not a number throws here.
+            // An empty or missing key, or any text that is not a number, throws a FormatException
+            // here, so CpuMeter.ini must stand beside the exe with every key set.
             this.Height = Convert.ToDouble(iniFile["Environment", "vHeight"]);
             this.Width = Convert.ToDouble(iniFile["Environment", "vWidth"]);
             this.Top = Convert.ToDouble(iniFile["Environment", "vTop"]);
