@@ -115,23 +115,24 @@ namespace CPUメーター
 
             CPUメーター.MainWindow.IniFile iniFile = new CPUメーター.MainWindow.IniFile(System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\CpuMeter.ini");
 
-            // An empty or missing key, or any text that is not a number, throws a FormatException
-            // here, so CpuMeter.ini must stand beside the exe with every key set.
-            this.Height = Convert.ToDouble(iniFile["Environment", "vHeight"]);
-            this.Width = Convert.ToDouble(iniFile["Environment", "vWidth"]);
-            this.Top = Convert.ToDouble(iniFile["Environment", "vTop"]);
-            this.Left = Convert.ToDouble(iniFile["Environment", "vLeft"]);
+            // A missing key, or a missing CpuMeter.ini, gives the default beside it (the window's
+            // own 130 by 90 at 10,10, white with grey buttons). An empty value or other text that
+            // is not a number still throws a FormatException.
+            this.Height = Convert.ToDouble(iniFile.GetValue("Environment", "vHeight", "90"));
+            this.Width = Convert.ToDouble(iniFile.GetValue("Environment", "vWidth", "130"));
+            this.Top = Convert.ToDouble(iniFile.GetValue("Environment", "vTop", "10"));
+            this.Left = Convert.ToDouble(iniFile.GetValue("Environment", "vLeft", "10"));
             
             // Each colour part must be 0 to 255. A larger number throws an OverflowException.
-            byte A = Convert.ToByte(iniFile["Environment", "vA"]);
-            byte R = Convert.ToByte(iniFile["Environment", "vR"]);
-            byte G = Convert.ToByte(iniFile["Environment", "vG"]);
-            byte B = Convert.ToByte(iniFile["Environment", "vB"]);
+            byte A = Convert.ToByte(iniFile.GetValue("Environment", "vA", "255"));
+            byte R = Convert.ToByte(iniFile.GetValue("Environment", "vR", "255"));
+            byte G = Convert.ToByte(iniFile.GetValue("Environment", "vG", "255"));
+            byte B = Convert.ToByte(iniFile.GetValue("Environment", "vB", "255"));
 
-            byte bA = Convert.ToByte(iniFile["Environment", "vbtA"]);
-            byte bR = Convert.ToByte(iniFile["Environment", "vbtR"]);
-            byte bG = Convert.ToByte(iniFile["Environment", "vbtG"]);
-            byte bB = Convert.ToByte(iniFile["Environment", "vbtB"]);
+            byte bA = Convert.ToByte(iniFile.GetValue("Environment", "vbtA", "255"));
+            byte bR = Convert.ToByte(iniFile.GetValue("Environment", "vbtR", "221"));
+            byte bG = Convert.ToByte(iniFile.GetValue("Environment", "vbtG", "221"));
+            byte bB = Convert.ToByte(iniFile.GetValue("Environment", "vbtB", "221"));
 
             SolidColorBrush mySolidColorBrush = new SolidColorBrush();
             mySolidColorBrush.Color = Color.FromArgb(A, R, G, B);
