@@ -204,10 +204,9 @@ namespace CPUメーター
 
         void btm_Click(object sender, RoutedEventArgs e)
         {
-            // Nothing stops the size going below zero. WPF throws if Width or Height is set to a
-            // negative value.
-            this.Width = Width - 13;//横幅を13減らす
-            this.Height = Height - 9;//立幅を9減らす
+            // The size stops at zero, since WPF throws if Width or Height is set below it.
+            this.Width = Math.Max(Width - 13, 0);//横幅を13減らす
+            this.Height = Math.Max(Height - 9, 0);//立幅を9減らす
             btm.Focusable = false;
         }
 
