@@ -271,6 +271,9 @@ namespace CPUメーター
 
         private void Window_Closing_1(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            // タイマー停止（閉じた後も動き続けないように）
+            dispatcherTimer.Stop();
+
             //INIファイル書き出し処理
             CPUメーター.MainWindow.IniFile iniFile = new CPUメーター.MainWindow.IniFile(System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\CpuMeter.ini");
 
