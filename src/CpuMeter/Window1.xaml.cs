@@ -146,7 +146,7 @@ namespace CPUメーター
         /// Cancel still opens a fresh main window, because the old one closed itself when the skin
         /// dialog returned. Without this the program would be left with no window.
         /// </summary>
-        void btp_Click(object sender, RoutedEventArgs e)
+        void btc_Click(object sender, RoutedEventArgs e)
         {
             MainWindow nWindow = new MainWindow();
             CPUメーター.MainWindow.Form1Instance = nWindow;
