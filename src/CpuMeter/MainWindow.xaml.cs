@@ -20,20 +20,20 @@ namespace CPUメーター
     /// </summary>
     public partial class MainWindow : Window
     {
-        private static MainWindow _form1Instance;
-        public static MainWindow Form1Instance
+        private static MainWindow _instance;
+        public static MainWindow Instance
         {
-            get { return _form1Instance; }
-            set { _form1Instance = value; }
+            get { return _instance; }
+            set { _instance = value; }
         }
 
         private System.Windows.Threading.DispatcherTimer dispatcherTimer;
-        PerformanceCounter CupP;
+        PerformanceCounter idleCounter;
 
 
         [DllImport("kernel32")]
         private static extern void GetSystemInfo(
-    ref SYSTEM_INFO ptmpsi);
+    ref SYSTEM_INFO lpSystemInfo);
        public struct SYSTEM_INFO
         {
             public int dwOemId;
@@ -134,49 +134,49 @@ namespace CPUメーター
             byte bG = Convert.ToByte(iniFile.GetValue("Environment", "vbtG", "221"));
             byte bB = Convert.ToByte(iniFile.GetValue("Environment", "vbtB", "221"));
 
-            SolidColorBrush mySolidColorBrush = new SolidColorBrush();
-            mySolidColorBrush.Color = Color.FromArgb(A, R, G, B);
-            this.Background = mySolidColorBrush;
+            SolidColorBrush windowBrush = new SolidColorBrush();
+            windowBrush.Color = Color.FromArgb(A, R, G, B);
+            this.Background = windowBrush;
 
-            SolidColorBrush mySolidColorBrush2 = new SolidColorBrush();
-            mySolidColorBrush2.Color = Color.FromArgb(bA, bR, bG, bB);
-            btp.Background = mySolidColorBrush2;
-            btm.Background = mySolidColorBrush2;
-            btc.Background = mySolidColorBrush2;
-            btr.Background = mySolidColorBrush2;
-            bts.Background = mySolidColorBrush2;
+            SolidColorBrush buttonBrush = new SolidColorBrush();
+            buttonBrush.Color = Color.FromArgb(bA, bR, bG, bB);
+            btp.Background = buttonBrush;
+            btm.Background = buttonBrush;
+            btc.Background = buttonBrush;
+            btr.Background = buttonBrush;
+            bts.Background = buttonBrush;
 
-            int H;
-            int W;
+            int screenHeight;
+            int screenWidth;
 
             // Only the primary screen is checked. A window saved on a second monitor to the right
             // of it or above it gets moved back to 10,10.
             System.Drawing.Rectangle bounds = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
-            H = bounds.Height;
-            W= System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
+            screenHeight = bounds.Height;
+            screenWidth = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
 
             //INIファイルに保存されてるウィンドウの位置が、実画面の外側ならウィンドウの位置を初期化
-            if(H < this.Top || W < this.Left || 0 > this.Top || 0 > this.Left)
+            if(screenHeight < this.Top || screenWidth < this.Left || 0 > this.Top || 0 > this.Left)
             {
                 this.Top = 10;
                 this.Left = 10;
             }
 
             //ウィンドウ移動
-            this.MouseLeftButtonDown += (i, h) =>
+            this.MouseLeftButtonDown += (s, args) =>
             {
                 this.DragMove();
             };
 
             //CPU使用率取得PerformanceCounterを設定（おまじない)
-            CupP = new PerformanceCounter();
-            CupP.CategoryName = "Process";
-            CupP.CounterName = "% Processor Time";
+            idleCounter = new PerformanceCounter();
+            idleCounter.CategoryName = "Process";
+            idleCounter.CounterName = "% Processor Time";
             // This reads the Idle process time, which can reach 100 per logical processor. The
             // tick divides by the processor count and subtracts the result from 100 to get the
             // busy share.
-            CupP.InstanceName = "idle";
-            CupP.NextValue();
+            idleCounter.InstanceName = "idle";
+            idleCounter.NextValue();
         }
 
         void image1_ImageFailed(object sender, ExceptionRoutedEventArgs e)
@@ -188,9 +188,9 @@ namespace CPUメーター
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                SolidColorBrush mySolidColorBrush = new SolidColorBrush();
-                mySolidColorBrush.Color = Colors.Red;
-                this.Background = mySolidColorBrush;
+                SolidColorBrush windowBrush = new SolidColorBrush();
+                windowBrush.Color = Colors.Red;
+                this.Background = windowBrush;
             }
         }
 
@@ -257,14 +257,14 @@ namespace CPUメーター
 
 
             // CPUの情報を取得する
-            SYSTEM_INFO pSI = new SYSTEM_INFO();
-            GetSystemInfo(ref pSI);
-            int lCPUCount = pSI.dwNumberOfProcessors;
+            SYSTEM_INFO systemInfo = new SYSTEM_INFO();
+            GetSystemInfo(ref systemInfo);
+            int cpuCount = systemInfo.dwNumberOfProcessors;
 
-            if (CupP != null)
+            if (idleCounter != null)
             {
                 //画面にCPUの情報を出力
-                label1.Content = "CPU : " + Math.Ceiling(100 - (CupP.NextValue() / lCPUCount)).ToString("00") + @"％";
+                label1.Content = "CPU : " + Math.Ceiling(100 - (idleCounter.NextValue() / cpuCount)).ToString("00") + @"％";
             }
             //ここまでで使用中のCPUの使用状況を抜き出している
         }
@@ -289,8 +289,8 @@ namespace CPUメーター
             // The dialog is modal, and this window closes only after the dialog returns. Window1
             // then opens a new MainWindow so the new colours are read from the file. The Closing
             // handler still saves size and position.
-            Window1 wind = new Window1();
-            wind.ShowDialog();
+            Window1 skinDialog = new Window1();
+            skinDialog.ShowDialog();
 
             bts.Focusable = false;
             this.Close();

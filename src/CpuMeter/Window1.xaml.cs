@@ -38,7 +38,7 @@ namespace CPUメーター
 
         [DllImport("kernel32")]
         private static extern void GetSystemInfo(
-            ref SYSTEM_INFO ptmpsi);
+            ref SYSTEM_INFO lpSystemInfo);
         /// <summary>
         /// The field order and sizes must match the native layout, because GetSystemInfo fills this
         /// struct by position.
@@ -124,7 +124,7 @@ namespace CPUメーター
         void Window_Loaded(object sender, RoutedEventArgs e)
         {
             //ウィンドウ移動
-            this.MouseLeftButtonDown += (i, h) =>
+            this.MouseLeftButtonDown += (s, args) =>
             {
                 this.DragMove();
             };
@@ -148,9 +148,9 @@ namespace CPUメーター
         /// </summary>
         void btc_Click(object sender, RoutedEventArgs e)
         {
-            MainWindow nWindow = new MainWindow();
-            CPUメーター.MainWindow.Form1Instance = nWindow;
-            nWindow.Show();
+            MainWindow mainWindow = new MainWindow();
+            CPUメーター.MainWindow.Instance = mainWindow;
+            mainWindow.Show();
             this.Close();
         }
 
@@ -173,9 +173,9 @@ namespace CPUメーター
 
             // The new main window reads the settings file in its Loaded handler, so it shows the
             // colours saved just above.
-            MainWindow nWindow = new MainWindow();
-            CPUメーター.MainWindow.Form1Instance = nWindow;
-            nWindow.Show();
+            MainWindow mainWindow = new MainWindow();
+            CPUメーター.MainWindow.Instance = mainWindow;
+            mainWindow.Show();
             this.Close(); 
         }
 
@@ -225,15 +225,15 @@ namespace CPUメーター
                     bA = 255; bR = 158; bG = 152; bB = 9;
                 }
 
-                SolidColorBrush mySolidColorBrush = new SolidColorBrush();
-                mySolidColorBrush.Color = Color.FromArgb(A, R, G, B);
+                SolidColorBrush windowBrush = new SolidColorBrush();
+                windowBrush.Color = Color.FromArgb(A, R, G, B);
 
-                SolidColorBrush mySolidColorBrush2 = new SolidColorBrush();
-                mySolidColorBrush2.Color = Color.FromArgb(bA, bR, bG, bB);
+                SolidColorBrush buttonBrush = new SolidColorBrush();
+                buttonBrush.Color = Color.FromArgb(bA, bR, bG, bB);
 
-                this.Background = mySolidColorBrush;
-                bto.Background = mySolidColorBrush2;
-                btc.Background = mySolidColorBrush2;
+                this.Background = windowBrush;
+                bto.Background = buttonBrush;
+                btc.Background = buttonBrush;
             }
             else
             {
