@@ -113,7 +113,7 @@ namespace CPUメーター
         {
             //INIファイル読み込み処理
 
-            CPUメーター.MainWindow.IniFile iniFile = new CPUメーター.MainWindow.IniFile(System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\CpuMeter.ini");
+            IniFile iniFile = new IniFile(System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\CpuMeter.ini");
 
             // A missing key, or a missing CpuMeter.ini, gives the default beside it (the window's
             // own 130 by 90 at 10,10, white with grey buttons). An empty value or other text that
@@ -153,7 +153,7 @@ namespace CPUメーター
             // of it or above it gets moved back to 10,10.
             System.Drawing.Rectangle bounds = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
             screenHeight = bounds.Height;
-            screenWidth = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
+            screenWidth = bounds.Width;
 
             //INIファイルに保存されてるウィンドウの位置が、実画面の外側ならウィンドウの位置を初期化
             if(screenHeight < this.Top || screenWidth < this.Left || 0 > this.Top || 0 > this.Left)
@@ -275,7 +275,7 @@ namespace CPUメーター
             dispatcherTimer.Stop();
 
             //INIファイル書き出し処理
-            CPUメーター.MainWindow.IniFile iniFile = new CPUメーター.MainWindow.IniFile(System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\CpuMeter.ini");
+            IniFile iniFile = new IniFile(System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\CpuMeter.ini");
 
             iniFile["Environment", "vHeight"] = Height.ToString();
             iniFile["Environment", "vWidth"] = Width.ToString();

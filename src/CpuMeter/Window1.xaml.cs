@@ -7,7 +7,6 @@ using System.Windows.Shapes;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.IO;
-using CPUメーター;
 
 
 namespace CPUメーター
@@ -149,7 +148,7 @@ namespace CPUメーター
         void btc_Click(object sender, RoutedEventArgs e)
         {
             MainWindow mainWindow = new MainWindow();
-            CPUメーター.MainWindow.Instance = mainWindow;
+            MainWindow.Instance = mainWindow;
             mainWindow.Show();
             this.Close();
         }
@@ -158,7 +157,7 @@ namespace CPUメーター
         {
             //INIファイル書き出し処理
 
-            CPUメーター.Window1.IniFile iniFile = new CPUメーター.Window1.IniFile(System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\CpuMeter.ini");
+            IniFile iniFile = new IniFile(System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + @"\CpuMeter.ini");
             // Only the colours are written here. Size and position are saved by MainWindow when it
             // closes.
             iniFile["Environment", "vA"] = A.ToString();
@@ -174,7 +173,7 @@ namespace CPUメーター
             // The new main window reads the settings file in its Loaded handler, so it shows the
             // colours saved just above.
             MainWindow mainWindow = new MainWindow();
-            CPUメーター.MainWindow.Instance = mainWindow;
+            MainWindow.Instance = mainWindow;
             mainWindow.Show();
             this.Close(); 
         }
